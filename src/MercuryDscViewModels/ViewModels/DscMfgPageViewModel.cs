@@ -5,7 +5,6 @@ using CalroVex.InstrumentMercuryDSC;
 using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonApplicationService;
 using CalroVex.MercuryCommonNotificationService;
-using CalroVex.MercuryDeviceSupport;
 using CalroVex.PrismUtility;
 
 namespace CalroVex.MercuryDscViewModels.ViewModels

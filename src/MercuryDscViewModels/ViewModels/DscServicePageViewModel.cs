@@ -19,7 +19,6 @@ using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonApplicationService;
 using CalroVex.MercuryCommonCalibrationService;
 using CalroVex.MercuryCommonNotificationService;
-using CalroVex.MercuryDeviceSupport;
 using CalroVex.PrismUtility;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP;
 using CalroVex.InstrumentMercury;

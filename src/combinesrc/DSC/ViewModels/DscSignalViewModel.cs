@@ -2,26 +2,13 @@ using Prism.Commands;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using TA.MercuryCommonViewModels.Properties;
-using CalroVex.ExperimentBase;
-using CalroVex.ExperimentBase.Experiment;
-using CalroVex.ExperimentBase.Experiment.Method;
-using CalroVex.ExperimentBase.Experiment.Segment;
-using CalroVex.ExperimentBase.Experiment.Segment.Modulated;
-using CalroVex.ExperimentBase.SampleOrientation;
-using CalroVex.Extensions;
 using CalroVex.InstrumentMercury;
 using CalroVex.InstrumentMercuryDSC;
-using CalroVex.InstrumentMercuryDSC.HardwareManager.DSC;
 using CalroVex.InstrumentMercuryTypesDsc;
 using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonPublicInterfaces;
-using CalroVex.MercuryCommonPublicInterfaces.PrismCommands;
 using CalroVex.MercuryCommonSignalsService;
 using CalroVex.MercuryCommonViewModels.ViewModel;
-using CalroVex.MercuryDSCTestService.Properties;
-using CalroVex.PublicInterfaces.DataLayers;
-using CalroVex.Variables;
 namespace CalroVex.MercuryDscViewModels.ViewModels
 {
     public class DscSignalViewModel : SignalViewModel

@@ -44,6 +44,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
         public bool VerifyCheckBox
         {
             get { return _verifyCheckBox; }
+            set { _verifyCheckBox = value; }
         }
 
         protected override void Model_OnPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -13,7 +13,6 @@ using CalroVex.MercuryCommonViewModels.ViewModel.CalibrationViewModels;
 using CalroVex.MercuryDSCCalibrationService;
 using CalroVex.MercuryDSCTestService;
 using CalroVex.PrismUtility;
-using CalroVex.MercuryDscViewModels.Interfaces.ViewModels.Calibrations.AutoCalibrations;
 
 namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 {

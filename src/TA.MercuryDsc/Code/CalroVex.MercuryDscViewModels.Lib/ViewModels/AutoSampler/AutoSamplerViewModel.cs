@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using Prism.Mvvm;
 
 using CalroVex.MercuryCommonApplicationService;
 using CalroVex.InstrumentMercury.Nodes;

@@ -3,21 +3,16 @@ using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
 using CalroVex.InstrumentMercuryDsc.Nodes;
 using System.Collections.Generic;
 using System.Linq;
-using TAResourcesXAML.ViewModels.MessageBox;
 using CalroVex.InstrumentSupport;
-using CalroVex.MercuryCommonCalibrationService.Enumerations;
 using CalroVex.MercuryCommonViewModels.ViewModel.CalibrationViewModels;
 using CalroVex.PrismUtility;
-using CalroVex.MercuryCommonCalibrationService.ViewModels.SubViewModels;
 using CalroVex.MercuryCommonCalibrationService;
-using CalroVex.MercuryDScCalibrationService.Model;
 using CalroVex.MercuryCommonViewModels.ViewModel;
 using CalroVex.InstrumentMercuryDsc;
 using CalroVex.InstrumentMercuryDSC;
 using CalroVex.MercuryCommonPublicInterfaces.CalibrationViewInterfaces;
 using CalroVex.InstrumentMercury;
 using CalroVex.ThermalResources.Properties;
-using CalroVex.PublicInterfaces.Calibrations.Nodes;
 using ICal = CalroVex.MercuryCommonCalibrationService.ICalibrationSummaryBase;
 
 namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations

@@ -1,0 +1,9 @@
+using CalroVex.MercuryCommonCalibrationService;
+using CalroVex.PrismUtility;
+
+namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
+{
+    public interface IBaselineConditioningAutoCalViewModel : IViewModel<ICalibrationService>
+    {
+    }
+}

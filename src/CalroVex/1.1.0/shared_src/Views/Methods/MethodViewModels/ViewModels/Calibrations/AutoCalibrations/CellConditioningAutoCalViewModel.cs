@@ -34,6 +34,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
                                   throw new ArgumentNullException("applicationService");
 
             _dscCalibrationService = Model as IDscCalibrationService;
+            PanTypeList = InstrumentService.PanTypesList;
             Model.PropertyChanged += ModelOnPropertyChanged;
             Initialize();
         }

@@ -234,7 +234,6 @@ namespace CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP
         public CalibrationTypes CalibrationType { get; }
         public Guid GUID { get; set; } = Guid.NewGuid();
         public float DelaySeconds { get; set; }
-        public float Offset { get; set; }
 
         public object Clone()
         {

@@ -9,6 +9,7 @@ using CalroVex.InstrumentSupport;
 using CalroVex.InstrumentSupport.TrayAndPans;
 using CalroVex.MercuryCommonTestService;
 using CalroVex.MercuryCommonTestService.Model;
+using CalroVex.PrismUtility;
 
 namespace CalroVex.MercuryDSCTestService
 {
@@ -62,7 +63,7 @@ namespace CalroVex.MercuryDSCTestService
         {
             _standardList = StandardsFor(_testType);
             _standard = _standardList[0];
-            RecalculateTemplateParams = new TestCommand(RecalculateEstimatedMinutes);
+            RecalculateTemplateParams = new StrongDelegateCommand<object>(parameter => RecalculateEstimatedMinutes());
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -226,7 +227,7 @@ namespace CalroVex.MercuryDSCTestService
             copy._samplePan = ClonePan(_samplePan);
             copy._referencePan = ClonePan(_referencePan);
             copy._standardList = new List<string>(_standardList);
-            copy.RecalculateTemplateParams = new TestCommand(copy.RecalculateEstimatedMinutes);
+            copy.RecalculateTemplateParams = new StrongDelegateCommand<object>(parameter => copy.RecalculateEstimatedMinutes());
             return copy;
         }
 
@@ -297,32 +298,6 @@ namespace CalroVex.MercuryDSCTestService
         private void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        private sealed class TestCommand : ICommand
-        {
-            private readonly Action _execute;
-
-            public TestCommand(Action execute)
-            {
-                _execute = execute;
-            }
-
-            public event EventHandler CanExecuteChanged
-            {
-                add { }
-                remove { }
-            }
-
-            public bool CanExecute(object parameter)
-            {
-                return true;
-            }
-
-            public void Execute(object parameter)
-            {
-                _execute();
-            }
         }
     }
 }

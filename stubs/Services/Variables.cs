@@ -70,23 +70,7 @@ namespace CalroVex.ThermalCommon
     {
         public static string GasSourceTypeToUserString(MercurySourceTwoGasType gas)
         {
-            switch (gas)
-            {
-                case MercurySourceTwoGasType.None:
-                    return "None";
-                case MercurySourceTwoGasType.Nitrogen:
-                    return "Nitrogen";
-                case MercurySourceTwoGasType.Helium:
-                    return "Helium";
-                case MercurySourceTwoGasType.Argon:
-                    return "Argon";
-                case MercurySourceTwoGasType.Air:
-                    return "Air";
-                case MercurySourceTwoGasType.Oxygen:
-                    return "Oxygen";
-                default:
-                    return gas.ToString();
-            }
+            return gas.ToString();
         }
     }
 }

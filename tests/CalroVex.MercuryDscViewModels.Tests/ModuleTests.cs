@@ -42,7 +42,6 @@ namespace CalroVex.MercuryDscViewModels.Tests
                 Assert.IsType(implementation, viewModel);
                 Assert.Same(viewModel, host.Container.Resolve(contract));
             }
-
         }
     }
 }

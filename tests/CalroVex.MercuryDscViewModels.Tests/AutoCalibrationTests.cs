@@ -301,23 +301,23 @@ namespace CalroVex.MercuryDscViewModels.Tests
             var first = page.CalTests[0];
             first.Standard = "Tin";
 
-            page.Add.Execute(page.AddCalKey);
+            page.Add.Execute("CalibrationRadioDataGrid");
             var second = page.CalTests[1];
             Assert.Equal("Tin", second.Standard);
             second.Standard = "Zinc";
             page.Selected = first;
-            page.Add.Execute(page.AddCalKey);
+            page.Add.Execute("CalibrationRadioDataGrid");
             var third = page.CalTests[2];
             Assert.Equal(("Tin", 3), (third.Standard, page.CalTests.Distinct().Count()));
 
             page.Selected = second;
-            page.Remove.Execute(page.RemoveCalKey);
+            page.Remove.Execute("CalibrationRadioDataGrid");
             Assert.Equal(new[] { first, third }, page.CalTests);
             page.Selected = null;
-            page.Remove.Execute(page.RemoveCalKey);
-            page.Remove.Execute(page.RemoveCalKey);
+            page.Remove.Execute("CalibrationRadioDataGrid");
+            page.Remove.Execute("CalibrationRadioDataGrid");
             Assert.Empty(page.CalTests);
-            page.Add.Execute(page.AddCalKey);
+            page.Add.Execute("CalibrationRadioDataGrid");
             Assert.Equal(page.Common.Standard, Assert.Single(page.CalTests).Standard);
 
             page.VerifyAfterCal = true;
@@ -495,8 +495,6 @@ namespace CalroVex.MercuryDscViewModels.Tests
             public IsoThermalSegment Iso => _cell?.GlobalIsoSegment ?? _temp.GlobalIsoSegment;
             public ICommand Add => _cell?.DataGridAddCommand ?? _temp.DataGridAddCommand;
             public ICommand Remove => _cell?.DataGridRemoveCommand ?? _temp.DataGridRemoveCommand;
-            public string AddCalKey => _cell != null ? "CalibrationFirstDataGrid" : "CalibrationRadioDataGrid";
-            public string RemoveCalKey => "CalibrationRadioDataGrid";
 
             public bool Calibration
             {

@@ -18,6 +18,7 @@ using Prism.Regions;
 using Unity;
 using Xunit;
 using DialogResult = CalroVex.SystemWindowsForms.DialogResult;
+using MessageBoxIcon = CalroVex.SystemWindowsForms.MessageBoxIcon;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -25,7 +26,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
 {
     /// <summary>
     /// Does the host's part for a test: the container with the stand-ins, the module started by its type name.
-    /// The user's answer to every message box is <see cref="Answer"/>; the messages asked are kept in <see cref="Asked"/>.
+    /// The user's answer to every message box is <see cref="Answer"/>; the messages asked are kept in <see cref="Asked"/>, their icons in <see cref="Icons"/>.
     /// </summary>
     internal sealed class ModuleHost
     {
@@ -39,6 +40,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
                 lock (Asked)
                 {
                     Asked.Add(message);
+                    Icons.Add(icon);
                 }
 
                 return Answer;
@@ -74,6 +76,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
         public RegionManager Regions { get; } = new RegionManager();
         public DialogResult Answer { get; set; } = DialogResult.Yes;
         public List<string> Asked { get; } = new List<string>();
+        public List<MessageBoxIcon> Icons { get; } = new List<MessageBoxIcon>();
 
         public T Resolve<T>()
         {

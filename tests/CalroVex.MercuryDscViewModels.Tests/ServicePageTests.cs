@@ -37,20 +37,16 @@ namespace CalroVex.MercuryDscViewModels.Tests
         [InlineData("ExtEcal", CalibrationTypes.kExternalEventTimingCalibration, "Failed to send ExtEcal values")]
         public void J34_ApplySendsTheTimingCalibrationToTheFep(string which, CalibrationTypes type, string failure)
         {
-            var ecal = new DSCCmdGetEventTimingCalResponse(type) { DelaySeconds = 2.5f };
-            if (which == "Ecal")
-            {
-                _page.EcalToSend = ecal;
-            }
-            else
-            {
-                _page.ExtEcalToSend = ecal;
-            }
+            _page.InitializeOnVisible();
+            _page.UnInitializeOnNonVisible();
+            var ecal = (DSCCmdGetEventTimingCalResponse)(which == "Ecal" ? _page.EcalToSend : _page.ExtEcalToSend);
+            ecal.DelaySeconds = 2.5f;
+            Assert.NotEqual(2.5f, ((DSCCmdGetEventTimingCalResponse)Fep.GetCalibration(type)).DelaySeconds);
 
             _page.Apply.Execute(which);
 
-            Assert.Equal(ecal.GUID, Fep.GetCalibration(type).GUID);
-            Assert.Equal(ecal.GUID, (which == "Ecal" ? _page.EcalOnInstrument : _page.ExtEcalOnInstrument).GUID);
+            Assert.Equal(2.5f, ((DSCCmdGetEventTimingCalResponse)Fep.GetCalibration(type)).DelaySeconds);
+            Assert.Equal(2.5f, ((DSCCmdGetEventTimingCalResponse)(which == "Ecal" ? _page.EcalOnInstrument : _page.ExtEcalOnInstrument)).DelaySeconds);
             Assert.Empty(_host.Asked);
             Fep.IsOnline = false;
             _page.Apply.Execute(which);
@@ -75,7 +71,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
             _page.Apply.Execute("RefreshEinsteinConstants");
             _page.Apply.Execute("ApplyEinsteinConstants");
             Assert.Equal(new[] { "Failed to set EinsteinConstant: kNotConnected" }, _host.Asked);
-            Assert.Equal(1, FailedGets());
+            Assert.Equal(1, _host.Notifications.Snapshot().Count(entry => entry.Message == "Failed to get EinsteinConstantsToSend from instrument: kNotConnected"));
             Assert.Equivalent(constants, _page.EinsteinConstantsOnInstrument);
         }
 
@@ -97,7 +93,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
             _page.Apply.Execute("RefreshPanFactors");
             _page.Apply.Execute("ApplyPanFactors");
             Assert.Equal(new[] { "Failed to set Pan Factors: kNotConnected" }, _host.Asked);
-            Assert.Equal(1, FailedGets());
+            Assert.Equal(1, _host.Notifications.Snapshot().Count(entry => entry.Message == "Failed to get PanFactorsToSend from instrument: kNotConnected"));
             Assert.Equivalent(factors, _page.PanFactorsOnInstrument);
         }
 
@@ -167,6 +163,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
             _page.Apply.Execute("ClearPressure");
 
             Assert.Equal(new[] { message }, _host.Asked);
+            Assert.Equal(fepOnline ? SystemWindowsForms.MessageBoxIcon.Information : SystemWindowsForms.MessageBoxIcon.Error, Assert.Single(_host.Icons));
             var onFep = (DSCCmdGetFEPressureCalResponse)Fep.GetCalibration(CalibrationTypes.DSCPressureCell);
             Assert.Equal(fepOnline, onFep.TimeApplied == DateTime.MinValue);
             Assert.Equal(!fepOnline, _host.Instrument.Log.Entries.Contains("Failed to send Pressure Cell cal"));
@@ -340,11 +337,6 @@ namespace CalroVex.MercuryDscViewModels.Tests
         {
             _host.Instrument.FeedRealTimeSignals(Signals(pressureCellmV));
             ModuleHost.WaitFor(() => cal.RealTimeSignals?[19] == pressureCellmV);
-        }
-
-        private int FailedGets()
-        {
-            return _host.Notifications.Snapshot().Count(entry => entry.Message.StartsWith("Failed to get"));
         }
 
         private int BadFilterAnswers()

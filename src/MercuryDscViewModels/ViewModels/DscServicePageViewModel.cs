@@ -262,7 +262,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     var usedPanOnRefresh = Model.SendCommand(new MercuryGenericGet(16777223u, "DSCCmdGetPanFactorsCommand"), null);
                     if (usedPanOnRefresh.Result != InstrumentCommandResult.kSuccess)
                     {
-                        _notificationService.LogDebugMessage("Failed to get EinsteinConstantsToSend from instrument: " + usedPanOnRefresh.Result);
+                        _notificationService.LogDebugMessage("Failed to get PanFactorsToSend from instrument: " + usedPanOnRefresh.Result);
                     }
                     else
                     {
@@ -378,7 +378,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     PressureCal.PressureCellValuesToSend.TimeApplied = DateTime.MinValue;
                     if (Model.FEP.SetCalibration(PressureCal.PressureCellValuesToSend, null))
                     {
-                        _applicationService.PostTAMessageBox("Success!", "Successfully cleared the pressure cell calibration", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        _applicationService.PostTAMessageBox("Success!", "Successfully cleared the pressure cell calibration", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
                     else
                     {
@@ -523,7 +523,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             {
                 EcalToSend = (IMercuryCalibration)((ICloneable)Model.FEP.GetCalibration(CalibrationTypes.kEventTimingCalibration)).Clone();
                 EcalOnInstrument = Model.FEP.GetCalibration(CalibrationTypes.kEventTimingCalibration);
-                ExtEcalToSend = Model.FEP.GetCalibration(CalibrationTypes.kExternalEventTimingCalibration);
+                ExtEcalToSend = (IMercuryCalibration)((ICloneable)Model.FEP.GetCalibration(CalibrationTypes.kExternalEventTimingCalibration)).Clone();
                 ExtEcalOnInstrument = Model.FEP.GetCalibration(CalibrationTypes.kExternalEventTimingCalibration);
                 if (Model.FEP is DSCFEPNode node)
                 {

@@ -431,7 +431,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 			if (!(arg is string)) return;
 			List<ITest> tests;
 			ITest tempTest;
-			if ((string) arg == "CalibrationFirstDataGrid" || (string) arg == "CalibrationAfterDataGrid")
+			if ((string) arg == "CalibrationRadioDataGrid" || (string) arg == "CalibrationCheckBoxDataGrid")
 			{
 				tests = _dscCalibrationService.CellConstantCalTests;
 				tempTest = SelectedItemGrid1;
@@ -453,7 +453,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 			}
 
 			testList.Add(tempTest != null ? (ITest) tempTest.Clone() : (ITest) tests.Last().Clone());
-			if ((string) arg == "CalibrationFirstDataGrid" || (string) arg == "CalibrationAfterDataGrid")
+			if ((string) arg == "CalibrationRadioDataGrid" || (string) arg == "CalibrationCheckBoxDataGrid")
 			{
 				_dscCalibrationService.CellConstantCalTests = testList;
 			}

@@ -136,7 +136,7 @@ namespace CalroVex.InstrumentMercuryDSC
         };
 
         private bool _isConnected;
-        private MercuryInstrumentSettings _settings = new DSCInstrumentSettings();
+        private readonly DSCInstrumentSettings _settings = new DSCInstrumentSettings();
 
         public DSCInstrument(bool multiSample, bool connected, MercuryHeatFlowType heatFlowType, MercuryCoolerTypeEnum coolerType)
         {
@@ -213,16 +213,16 @@ namespace CalroVex.InstrumentMercuryDSC
             }
         }
 
+        // The instrument keeps one settings object: a new one's values are copied into it, each change raising its PropertyChanged.
         public MercuryInstrumentSettings Settings
         {
             get => _settings;
             set
             {
-                if (_settings != value)
-                {
-                    _settings = value;
-                    OnPropertyChanged(nameof(Settings));
-                }
+                var settings = (DSCInstrumentSettings)value;
+                _settings.MaximumTemperature = settings.MaximumTemperature;
+                _settings.MinimumTemperature = settings.MinimumTemperature;
+                _settings.AutoSamplerTraySize = settings.AutoSamplerTraySize;
             }
         }
 

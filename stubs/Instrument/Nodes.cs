@@ -123,7 +123,6 @@ namespace CalroVex.InstrumentMercuryDsc.Nodes
 
         private bool _event1On;
         private bool _event2On;
-        private bool _coolerOn;
         private MercuryProcedureRunStatus _procedureRunStatus;
         private MercuryProgressModeEnum _progressMode;
         private bool _instrumentIsBusy;
@@ -166,10 +165,11 @@ namespace CalroVex.InstrumentMercuryDsc.Nodes
             set => SetProperty(ref _event2On, value);
         }
 
+        // The cooler is switched by the event 1 output.
         public bool CoolerOn
         {
-            get => _coolerOn;
-            set => SetProperty(ref _coolerOn, value);
+            get => Event1On;
+            set => Event1On = value;
         }
 
         public MercuryProcedureRunStatus ProcedureRunStatus
@@ -621,12 +621,19 @@ namespace CalroVex.InstrumentMercuryDsc.Nodes
         public bool IsEnabled
         {
             get => _isEnabled;
-            set => SetProperty(ref _isEnabled, value);
+            set
+            {
+                if (SetProperty(ref _isEnabled, value))
+                {
+                    OnPropertyChanged(nameof(IsAvailable));
+                }
+            }
         }
 
+        // A disabled autosampler is not available.
         public bool IsAvailable
         {
-            get => _isAvailable;
+            get => _isEnabled && _isAvailable;
             set => SetProperty(ref _isAvailable, value);
         }
 

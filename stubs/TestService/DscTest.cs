@@ -13,20 +13,51 @@ using CalroVex.PrismUtility;
 
 namespace CalroVex.MercuryDSCTestService
 {
-    public class DscProcedure : IDscProcedure
+    public class DscProcedure : IDscProcedure, INotifyPropertyChanged
     {
+        private bool _useSampleA = true;
+        private bool _useSampleB = true;
+        private bool _useSampleC = true;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public List<ISegment> Segments { get; private set; } = new List<ISegment>();
         public KeyValuePair<int, string>[] Signals { get; set; } = new KeyValuePair<int, string>[0];
-        public bool UseSampleA { get; set; } = true;
-        public bool UseSampleB { get; set; } = true;
-        public bool UseSampleC { get; set; } = true;
+
+        public bool UseSampleA
+        {
+            get => _useSampleA;
+            set => SetProperty(ref _useSampleA, value);
+        }
+
+        public bool UseSampleB
+        {
+            get => _useSampleB;
+            set => SetProperty(ref _useSampleB, value);
+        }
+
+        public bool UseSampleC
+        {
+            get => _useSampleC;
+            set => SetProperty(ref _useSampleC, value);
+        }
 
         public DscProcedure Clone()
         {
             var copy = (DscProcedure)MemberwiseClone();
+            copy.PropertyChanged = null;
             copy.Segments = Segments.Select(segment => (ISegment)segment.Clone()).ToList();
             copy.Signals = Signals?.ToArray();
             return copy;
+        }
+
+        private void SetProperty(ref bool field, bool value, [CallerMemberName] string propertyName = null)
+        {
+            if (field != value)
+            {
+                field = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            }
         }
     }
 
@@ -64,6 +95,7 @@ namespace CalroVex.MercuryDSCTestService
             _standardList = StandardsFor(_testType);
             _standard = _standardList[0];
             RecalculateTemplateParams = new StrongDelegateCommand<object>(parameter => RecalculateEstimatedMinutes());
+            _procedure.PropertyChanged += (sender, args) => OnPropertyChanged(nameof(Procedure));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -224,6 +256,7 @@ namespace CalroVex.MercuryDSCTestService
             var copy = (DscTest)MemberwiseClone();
             copy.PropertyChanged = null;
             copy._procedure = _procedure.Clone();
+            copy._procedure.PropertyChanged += (sender, args) => copy.OnPropertyChanged(nameof(Procedure));
             copy._samplePan = ClonePan(_samplePan);
             copy._referencePan = ClonePan(_referencePan);
             copy._standardList = new List<string>(_standardList);

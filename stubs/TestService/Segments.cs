@@ -28,13 +28,21 @@ namespace CalroVex.MercuryCommonTestService.Model
         public double Value
         {
             get => _value;
-            set => SetProperty(ref _value, value);
+            set
+            {
+                SetProperty(ref _value, value);
+                ValidateProperties();
+            }
         }
 
         public double Value2
         {
             get => _value2;
-            set => SetProperty(ref _value2, value);
+            set
+            {
+                SetProperty(ref _value2, value);
+                ValidateProperties();
+            }
         }
 
         public double MinValue
@@ -114,7 +122,11 @@ namespace CalroVex.MercuryCommonTestService.Model
         public double Value
         {
             get => _value;
-            set => SetProperty(ref _value, value);
+            set
+            {
+                SetProperty(ref _value, value);
+                ValidateProperties();
+            }
         }
 
         public double MinValue

@@ -290,6 +290,10 @@ namespace CalroVex.MercuryDscViewModels.Tests
 
             page.Ramp.Value = 15;
             Assert.All(tests.Append(page.Common), test => Assert.Equal(15, Segment<RampSegment>(test).Value));
+
+            page.Ramp.Value = 500;
+            page.Iso.Value = 2000;
+            Assert.Equal((true, true), (page.Ramp.HasErrors, page.Iso.HasErrors));
         }
 
         [Theory]
@@ -421,10 +425,14 @@ namespace CalroVex.MercuryDscViewModels.Tests
             Assert.Equal((false, false, false), Flags(page.Common));
             Assert.Equal((false, false, false), Flags(page.CalTests[0]));
 
-            cortex.UseSampleA = cortex.UseSampleB = cortex.UseSampleC = true;
-            Assert.Equal((true, true, true), Flags(page.Common));
-            page.Common.Comments = "changed";
-            Assert.Equal((true, true, true), Flags(page.CalTests[0]));
+            cortex.UseSampleA = cortex.UseSampleC = true;
+            Assert.Equal((true, false, true), Flags(page.Common));
+            Assert.Equal((true, false, true), Flags(page.CalTests[0]));
+
+            ((IDscProcedure)page.CalTests[0].Procedure).UseSampleB = true;
+            host.Calibration.LastUsedLoaded = true;
+            Assert.Equal((true, false, true), Flags(page.Common));
+            Assert.Equal((true, false, true), Flags(page.CalTests[0]));
         }
 
         private static void AnswerFolderBrowser(string button, Action open)

@@ -219,10 +219,14 @@ namespace CalroVex.MercuryDscViewModels.Tests
 
             node.IsInMotion = true;
             Assert.Equal(new[] { Resources.AutoSamplerInMotion }, new[] { vm.LidState, vm.UnloadSampleTooltip, vm.UnloadReferenceTooltip }.Distinct());
-            node.IsInMotion = false;
-            node.IsEnabled = false;
-            Assert.Equal(Resources.AutoSamplerDisabled, vm.LidState);
             Assert.Equal(Resources.UnloadSamplePans, Start(true).Vm.UnloadSampleTooltip);
+
+            var (_, disabled, disabledNode) = Start();
+            raised = new ConcurrentQueue<string>();
+            ((INotifyPropertyChanged)disabled).PropertyChanged += (s, e) => raised.Enqueue(e.PropertyName);
+            disabledNode.IsEnabled = false;
+            ModuleHost.WaitFor(() => raised.Contains(nameof(disabled.LidState)));
+            Assert.Equal(Resources.AutoSamplerDisabled, disabled.LidState);
         }
 
         private static (ModuleHost Host, IAutoSamplerViewModel Vm, DSCASNode Node) Start(bool multi = false)

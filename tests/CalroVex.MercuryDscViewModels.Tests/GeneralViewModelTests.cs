@@ -106,6 +106,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
             var ln2p = cooler == MercuryCoolerTypeEnum.Ln2pCooler;
             Assert.Equal("OFF", vm.CoolerState);
             vm.CoolerToggleCommand.Execute(null);
+            WaitRaised(ln2p ? new[] { nameof(vm.CoolerState) } : new[] { nameof(vm.CoolerState), nameof(vm.CoolerToolTip) });
             Assert.Equal(ln2p, _host.Instrument.LNP.PumpOn);
             Assert.Equal(!ln2p, Cortex.CoolerOn);
             Assert.Equal("ON", vm.CoolerState);

@@ -31,6 +31,8 @@ namespace CalroVex.MercuryDscViewModels.Tests
                 Assert.False(page.ApplyCommand.CanExecute(null));
                 Assert.Equal(600f, OnInstrument.MaximumTemperature);
                 Assert.NotSame(page.Settings, OnInstrument);
+                OnInstrument.MinimumTemperature = -120;
+                Assert.Equal(-120f, page.Settings.MinimumTemperature);
                 _host.Instrument.Settings = new DSCInstrumentSettings();
                 Assert.True(_host.Instrument.LoadSettingsFile());
                 Assert.Equal(600f, OnInstrument.MaximumTemperature);
@@ -51,6 +53,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
             page.ApplyCommand.Execute(null);
 
             Assert.Equal(725f, OnInstrument.MaximumTemperature);
+            Assert.Equal(725f, page.Settings.MaximumTemperature);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using CalroVex.InstrumentMercuryDSC;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
@@ -47,9 +48,16 @@ namespace CalroVex.MercuryDscViewModels.Tests
             Assert.Equal(new ICal[] { _direct }, _tab.AvailableDirectCpData);
             command.Execute(_kcellOld);
             Assert.Empty(_tab.AvailableDirectCpData.Concat(_tab.AvailableRevHeatCpData));
+            int directShown = 0, revShown = 0;
+            ((INotifyPropertyChanged)_tab).PropertyChanged += (sender, args) =>
+            {
+                directShown = args.PropertyName == "AvailableDirectCpData" ? _tab.AvailableDirectCpData.Count : directShown;
+                revShown = args.PropertyName == "AvailableRevHeatCpData" ? _tab.AvailableRevHeatCpData.Count : revShown;
+            };
             command.Execute(_tempOld);
             Assert.Equal(new ICal[] { _directOld }, _tab.AvailableDirectCpData);
             Assert.Equal(new ICal[] { _revOld }, _tab.AvailableRevHeatCpData);
+            Assert.Equal((1, 1), (directShown, revShown));
             Assert.Equal(new ICal[] { _tzeroOld, _kcellOld, _tempOld }, new[] { _tab.SelectedTzeroCalData, _tab.SelectedKcellData, _tab.SelectedTempCalData });
         }
 
@@ -104,6 +112,21 @@ namespace CalroVex.MercuryDscViewModels.Tests
 
             Assert.Equal(applied, _host.Instrument.Cortex.Calibrations.TryGetValue(CalibrationTypes.KcellCalibration, out var onCortex) && onCortex == response);
             Assert.Equal(!applied, _host.Logged(NotificationLevel.Error, 2008));
+        }
+
+        [Theory]
+        [InlineData(MercuryHeatFlowType.DscT1cell)]
+        [InlineData(MercuryHeatFlowType.DscT4FlexCell)]
+        [InlineData(MercuryHeatFlowType.DscT4PCellSingle)]
+        public void J33_ACellConstantOfAnotherResponseTypeIsApplied(MercuryHeatFlowType heatFlowType)
+        {
+            _host = new ModuleHost(heatFlowType: heatFlowType);
+            var response = new Calibration(CalibrationTypes.KcellCalibration);
+            var tab = (DscCalibrationDataTabViewModel)_host.Resolve<IDscCalibrationDataTabViewModel>();
+
+            tab.SetCalibrationCommand.Execute(new CalibrationSummary(response));
+
+            Assert.Same(response, _host.Instrument.Cortex.Calibrations[CalibrationTypes.KcellCalibration]);
         }
 
         private void Start(bool multiSample)

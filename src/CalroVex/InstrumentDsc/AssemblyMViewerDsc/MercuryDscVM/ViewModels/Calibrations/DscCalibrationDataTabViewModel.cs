@@ -195,8 +195,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
           {
             kcellListTmp.Add(TempCal);
           }
-
-          if (TempCal.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
+          else if (TempCal.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
             SelectedT1CalData != null && InstrumentService.Cortex.Calibrations.ContainsKey(CalibrationTypes.T1cellConstant) &&
             InstrumentService.Cortex.Calibrations[CalibrationTypes.T1cellConstant].GUID == TempCal.Dependencies[CalibrationTypes.T1cellConstant])
           {
@@ -221,7 +220,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
           {
             heatCalListTmp.Add(TempCal);
           }
-          if (TempCal.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
+          else if (TempCal.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
             SelectedT1CalData != null && InstrumentService.Cortex.Calibrations.ContainsKey(CalibrationTypes.T1cellConstant) &&
             InstrumentService.Cortex.Calibrations[CalibrationTypes.T1cellConstant].GUID == TempCal.Dependencies[CalibrationTypes.T1cellConstant])
           {
@@ -406,7 +405,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
 
     private void UpdateHeatCpList()
     {
-      AvailableDirectCpData = new List<ICal>();
+      var directCpListTmp = new List<ICal>();
       foreach (ICal heatCal in Model.AllCalibrations.Where(item => (item.InstrumentResponse.CalibrationType == CalibrationTypes.DirectHeatCapacity)))
       {
         if ((SelectedTempCalData != null) && (SelectedKcellData != null) && 
@@ -415,11 +414,12 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
             (heatCal.Dependencies[CalibrationTypes.TcellConstant] == InstrumentService.Cortex.Calibrations[CalibrationTypes.TcellConstant].GUID) &&
             (heatCal.Dependencies[CalibrationTypes.KcellCalibration] == InstrumentService.Cortex.Calibrations[CalibrationTypes.KcellCalibration].GUID))
         {
-          AvailableDirectCpData.Add(heatCal);
+          directCpListTmp.Add(heatCal);
         }
       }
+      AvailableDirectCpData = directCpListTmp;
 
-      AvailableRevHeatCpData = new List<ICal>();
+      var revHeatCpListTmp = new List<ICal>();
       foreach (ICal heatCal in Model.AllCalibrations.Where(item => (item.InstrumentResponse.CalibrationType == CalibrationTypes.RevHeatCapacity)))
       {
         if ((SelectedTempCalData != null) && (SelectedKcellData != null) &&
@@ -428,9 +428,10 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
             (heatCal.Dependencies[CalibrationTypes.TcellConstant] == InstrumentService.Cortex.Calibrations[CalibrationTypes.TcellConstant].GUID) &&
             (heatCal.Dependencies[CalibrationTypes.KcellCalibration] == InstrumentService.Cortex.Calibrations[CalibrationTypes.KcellCalibration].GUID))
         {
-          AvailableRevHeatCpData.Add(heatCal);
+          revHeatCpListTmp.Add(heatCal);
         }
       }
+      AvailableRevHeatCpData = revHeatCpListTmp;
     }
 
     #region BaseCalibrationDataTabViewModel Override
@@ -456,7 +457,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
                 }
               }
 
-              if (!response.T1valid)
+              if (response != null && !response.T1valid)
               {
                 message = string.Format(CalroVex.ThermalResources.Properties.Resources.ValueIsOutOfRange, CalroVex.ThermalResources.Properties.Resources.KCell);
                 calValid = false;
@@ -472,7 +473,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
                 }
               }
 
-              if (!response.T4valid)
+              if (response != null && !response.T4valid)
               {
                 message = string.Format(CalroVex.ThermalResources.Properties.Resources.ValueIsOutOfRange, CalroVex.ThermalResources.Properties.Resources.KCell);
                 calValid = false;
@@ -489,7 +490,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
                 }
               }
 
-              if (!response.T4Pvalid)
+              if (response != null && !response.T4Pvalid)
               {
                 message = string.Format(CalroVex.ThermalResources.Properties.Resources.ValueIsOutOfRange, CalroVex.ThermalResources.Properties.Resources.KCell);
                 calValid = false;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -56,6 +57,8 @@ namespace CalroVex.MercuryDscViewModels.Tests
         [Fact]
         public void J35_EinsteinConstantsAreAppliedAndReadBack()
         {
+            _page.Apply.Execute("ApplyEinsteinConstants");
+            Assert.Empty(_host.Asked);
             _page.Apply.Execute("RefreshEinsteinConstants");
             Assert.Equal(5.5f, _page.EinsteinConstantsOnInstrument.HeEC1);
             var constants = new DSCCmdGetEinsteinConstantsResponse
@@ -78,6 +81,8 @@ namespace CalroVex.MercuryDscViewModels.Tests
         [Fact]
         public void J36_PanFactorsAreAppliedAndReadBack()
         {
+            _page.Apply.Execute("ApplyPanFactors");
+            Assert.Empty(_host.Asked);
             _page.Apply.Execute("RefreshPanFactors");
             Assert.Equal(1f, _page.PanFactorsOnInstrument.ReferencePanFactor);
             var factors = new DSCCmdGetPanFactorsResponse
@@ -286,8 +291,12 @@ namespace CalroVex.MercuryDscViewModels.Tests
         {
             var cal = _page.PressureCal;
             Assert.Equal(new[] { false, false, false }, Enabled(cal));
+            var raisedOn = new ConcurrentQueue<int>();
+            cal.Next1.CanExecuteChanged += (sender, args) => raisedOn.Enqueue(Thread.CurrentThread.ManagedThreadId);
             ((IDialogAware)_page).OnDialogOpened(null);
             Feed(cal, 1.5f);
+            ModuleHost.WaitFor(() => !raisedOn.IsEmpty);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, Assert.Single(raisedOn));
             Assert.Equal(new[] { true, false, false }, Enabled(cal));
             cal.Next1.Execute(null);
             Assert.Equal(new[] { false, true, false }, Enabled(cal));

@@ -48,6 +48,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         }
 
         private bool _gotSignals;
+        private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
         private List<float> _realTimeSignals;
         private IApplicationService _appService;
         public ICommand Next1 { get; set; }
@@ -183,10 +184,10 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
 
         private void AssertCanExecuteChanges()
         {
-            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Next1, Dispatcher.CurrentDispatcher);
-            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Next2, Dispatcher.CurrentDispatcher);
-            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Apply, Dispatcher.CurrentDispatcher);
-            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Cancel, Dispatcher.CurrentDispatcher);
+            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Next1, _dispatcher);
+            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Next2, _dispatcher);
+            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Apply, _dispatcher);
+            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(Cancel, _dispatcher);
         }
 
         private void RealTimeSignalChanged(object sender, EventArgs e)

@@ -215,6 +215,8 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     break;
                 case "ApplyEinsteinConstants":
                     _notificationService.LogDebugButtonPressMessage("Apply Einstein Constant button pressed from service page");
+                    if (_einsteinConstantsToSendResponse == null)
+                        break;
                     var used = new DSCCmdSetEinsteinConstantsCommand
                     {
                         N2Temp1 = _einsteinConstantsToSendResponse.N2Temp1,
@@ -240,6 +242,8 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
 
                 case "ApplyPanFactors":
                     _notificationService.LogDebugButtonPressMessage("Apply Pan Factor button pressed from service page");
+                    if (PanFactorsToSend == null)
+                        break;
                     var usedPan = new DSCCmdSetPanFactorsCommand
                     {
                         SamplePanFactor = PanFactorsToSend.SamplePanFactor,

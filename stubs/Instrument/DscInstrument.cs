@@ -99,7 +99,6 @@ namespace CalroVex.InstrumentMercuryDSC
                 { MercuryProcedureType.BaselineConditioning, (20, null, new[] { MercuryRealTimeSignal.Temperature, MercuryRealTimeSignal.HeatFlow }) },
                 { MercuryProcedureType.CellConditioning, (20, 5, new[] { MercuryRealTimeSignal.Temperature, MercuryRealTimeSignal.HeatFlow }) },
                 { MercuryProcedureType.Calibration_Dsc, (10, 5, new[] { MercuryRealTimeSignal.Temperature, MercuryRealTimeSignal.HeatFlow }) },
-                { MercuryProcedureType.Calibration_DscCellTau, (10, null, new[] { MercuryRealTimeSignal.Temperature, MercuryRealTimeSignal.HeatFlow }) },
                 { MercuryProcedureType.VerificationDsc, (10, null, new[] { MercuryRealTimeSignal.Temperature, MercuryRealTimeSignal.HeatFlow, MercuryRealTimeSignal.DeltaT }) },
                 { MercuryProcedureType.TempCal_DSC, (10, 5, new[] { MercuryRealTimeSignal.Temperature, MercuryRealTimeSignal.HeatFlow }) },
                 { MercuryProcedureType.TempVer_DSC, (10, null, new[] { MercuryRealTimeSignal.Temperature, MercuryRealTimeSignal.HeatFlow, MercuryRealTimeSignal.DeltaT }) }

@@ -212,7 +212,6 @@ namespace CalroVex.InstrumentSupport
         BaselineConditioning,
         CellConditioning,
         Calibration_Dsc,
-        Calibration_DscCellTau,
         VerificationDsc,
         TempCal_DSC,
         TempVer_DSC

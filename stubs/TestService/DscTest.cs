@@ -274,7 +274,6 @@ namespace CalroVex.MercuryDSCTestService
             switch (procedureType)
             {
                 case MercuryProcedureType.Calibration_Dsc:
-                case MercuryProcedureType.Calibration_DscCellTau:
                 case MercuryProcedureType.VerificationDsc:
                 case MercuryProcedureType.TempCal_DSC:
                 case MercuryProcedureType.TempVer_DSC:

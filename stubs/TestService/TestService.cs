@@ -68,7 +68,6 @@ namespace CalroVex.MercuryCommonTestService
                 { MercuryProcedureType.TempCal_DSC, "Temperature Calibration" },
                 { MercuryProcedureType.TempVer_DSC, "Temperature Verification" },
                 { MercuryProcedureType.Calibration_Dsc, "Cell Constant Calibration" },
-                { MercuryProcedureType.Calibration_DscCellTau, "Cell Constant and Tau Calibration" },
                 { MercuryProcedureType.VerificationDsc, "Cell Constant Verification" }
             };
 

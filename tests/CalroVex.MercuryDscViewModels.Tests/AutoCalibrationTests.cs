@@ -40,7 +40,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
         [InlineData(false, true, MercuryHeatFlowType.DSC, "T1AutoCalView")]
         [InlineData(false, true, MercuryHeatFlowType.DscT4PCellSingle, "TzeroAutoCalView")]
         [InlineData(true, true, MercuryHeatFlowType.DSC, "MultiTzeroAutoCalView")]
-        [InlineData(false, false, MercuryHeatFlowType.DscT4PCellSingle, null)]
+        [InlineData(false, false, MercuryHeatFlowType.DscT4PCellSingle, "TzeroAutoCalView")]
         public void J23_ViewLoadedNavigatesTheEightRegionsOnceWhenConnected(bool multiSample, bool connected,
             MercuryHeatFlowType heatFlowType, string tzeroView)
         {
@@ -61,8 +61,10 @@ namespace CalroVex.MercuryDscViewModels.Tests
             tab.ViewLoaded.Execute(null);
             Assert.Equal(connected ? expected : new Dictionary<string, string>(), host.Regions.Views);
 
-            host.Regions.Views.Clear();
             host.Instrument.IsConnected = true;
+            tab.ViewLoaded.Execute(null);
+            Assert.Equal(expected, host.Regions.Views);
+            host.Regions.Views.Clear();
             tab.ViewLoaded.Execute(null);
             Assert.Empty(host.Regions.Views);
         }
@@ -227,10 +229,9 @@ namespace CalroVex.MercuryDscViewModels.Tests
         }
 
         [Theory]
-        [InlineData(false, MercuryProcedureType.Calibration_Dsc, MercuryProcedureType.Calibration_DscCellTau, MercuryProcedureType.VerificationDsc)]
-        [InlineData(true, MercuryProcedureType.TempCal_DSC, MercuryProcedureType.TempCal_DSC, MercuryProcedureType.TempVer_DSC)]
-        public void J31_J32_RadiosAndCheckBoxesBuildTheServiceTests(bool temp, MercuryProcedureType calType,
-            MercuryProcedureType radioCalType, MercuryProcedureType verType)
+        [InlineData(false, MercuryProcedureType.Calibration_Dsc, MercuryProcedureType.VerificationDsc)]
+        [InlineData(true, MercuryProcedureType.TempCal_DSC, MercuryProcedureType.TempVer_DSC)]
+        public void J31_J32_RadiosAndCheckBoxesBuildTheServiceTests(bool temp, MercuryProcedureType calType, MercuryProcedureType verType)
         {
             var host = new ModuleHost();
             var page = new Page(host, temp);
@@ -255,7 +256,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
             page.Calibration = true;
             Assert.True(page.CalMode);
             Assert.Null(page.VerifyTests);
-            AssertSingleTest(host, page.CalTests, radioCalType, "Indium");
+            AssertSingleTest(host, page.CalTests, calType, "Indium");
 
             page.CalTests[0].Standard = "Zinc";
             page.VerifyAfterCal = true;

@@ -712,7 +712,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
             }
             else
             {
-                CommonTest.VerificationCriteriaTemperature = 0.1f;
+                test.VerificationCriteriaTemperature = 0.1f;
             }
 
             CommonTest = (IDscTest)test.Clone();

@@ -191,10 +191,10 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 					    _dscCalibrationService.CellConstantCalTests.Count == 0)
 					{
 						var tempTest = new List<ITest>() {(ITest) CommonTest.Clone()};
-						tempTest[0].TestTypeField(MercuryProcedureType.Calibration_DscCellTau);
+						tempTest[0].TestTypeField(MercuryProcedureType.Calibration_Dsc);
 						tempTest[0].ProcedureName =
 							TestService.TriosPluginDelegate.GetTestTypeName(MercuryProcedureType
-								.Calibration_DscCellTau);
+								.Calibration_Dsc);
 						tempTest[0].Standard = CommonTest.StandardList[0];
 						tempTest[0].Procedure.Signals = _calibrationSignals.ToArray();
 						_dscCalibrationService.CellConstantCalTests = tempTest;

@@ -262,12 +262,12 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
                 return;
             }
 
-            _userViewed = true;
-
             if (!_instrument.IsConnected)
             {
                 return;
             }
+
+            _userViewed = true;
 
             _regionManager.RequestNavigate("CellConditioningRegion", "CellConditioningAutoCalView");
             _regionManager.RequestNavigate("BaselineConditioningRegion", "BaselineConditioningAutoCalView");

@@ -36,6 +36,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
         [InlineData(false, 0, "55", true, true)]
         [InlineData(true, 1, "5", true, true)]
         [InlineData(true, 3, "5", true, true)]
+        [InlineData(true, 3, "55", true, false)]
         [InlineData(true, 1, "55", true, false)]
         [InlineData(true, 2, "-1", true, false)]
         [InlineData(true, 1, "6", false, false)]
@@ -50,7 +51,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
 
             Assert.Equal(error, fields[field].HasErrors);
             Assert.Equal(sampleAError, fields[0].HasErrors);
-            Assert.Equal(!(sampleAError || error && field != 3), vm.LoadSamplePanNumberCommand.CanExecute(null));
+            Assert.Equal(!(sampleAError || error && (multi || field != 3)), vm.LoadSamplePanNumberCommand.CanExecute(null));
             Assert.Equal(!(error && field == 3), vm.LoadReferencePanNumberCommand.CanExecute(null));
 
             fields[field].Value = "7";

@@ -621,7 +621,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                 {
                     return false;
                 }
-                if (LoadSamplePanNumberC.HasErrors)
+                if (LoadSamplePanNumberC.HasErrors || LoadReferencePanNumber.HasErrors)
                 {
                     return false;
                 }

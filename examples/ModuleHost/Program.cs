@@ -27,7 +27,7 @@ namespace ModuleHost
         {
             var instrument = new DSCInstrument(false, true, MercuryHeatFlowType.DscT4PCellSingle, MercuryCoolerTypeEnum.Rcs90);
             var applicationService = new ApplicationService((caption, message, buttons, icon) =>
-                (CalroVex.SystemWindowsForms.DialogResult)MessageBox.Show(message, caption, (MessageBoxButtons)buttons, (MessageBoxIcon)icon));
+                MessageBox.Show(message, caption, buttons, icon));
 
             var container = new UnityContainer();
             container.RegisterInstance<IMercuryInstrument>(instrument);

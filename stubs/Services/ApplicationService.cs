@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using CalroVex.SystemWindowsForms;
+using System.Windows.Forms;
 
 namespace CalroVex.MercuryCommonApplicationService
 {
@@ -24,13 +24,6 @@ namespace CalroVex.MercuryCommonApplicationService
         public List<string> RequestedOptions { get; } = new List<string>();
 
         public int TrayConfigRequests { get; private set; }
-
-        public System.Windows.Forms.DialogResult PostTAMessageBox(string caption, string message,
-            System.Windows.Forms.MessageBoxButtons buttons, System.Windows.Forms.MessageBoxIcon icon)
-        {
-            return (System.Windows.Forms.DialogResult)(int)_ask(caption, message, (MessageBoxButtons)(int)buttons,
-                (MessageBoxIcon)(int)icon);
-        }
 
         public DialogResult PostTAMessageBox(string caption, string message, MessageBoxButtons buttons,
             MessageBoxIcon icon, string helpTopic = "")

@@ -11,10 +11,7 @@ namespace CalroVex.MercuryCommonApplicationService
         VariablesHandler VariablesHandler { get; }
 
         System.Windows.Forms.DialogResult PostTAMessageBox(string caption, string message,
-            System.Windows.Forms.MessageBoxButtons buttons, System.Windows.Forms.MessageBoxIcon icon);
-
-        CalroVex.SystemWindowsForms.DialogResult PostTAMessageBox(string caption, string message,
-            CalroVex.SystemWindowsForms.MessageBoxButtons buttons, CalroVex.SystemWindowsForms.MessageBoxIcon icon,
+            System.Windows.Forms.MessageBoxButtons buttons, System.Windows.Forms.MessageBoxIcon icon,
             string helpTopic = "");
 
         bool PostTAYesNOMessageBox(string caption, string message);
@@ -113,34 +110,5 @@ namespace CalroVex.MercuryCommonSignalsService
 
         public string Id { get; }
         public string Name { get; }
-    }
-}
-
-namespace CalroVex.SystemWindowsForms
-{
-    public enum MessageBoxButtons
-    {
-        OK = 0,
-        OKCancel = 1,
-        YesNoCancel = 3,
-        YesNo = 4
-    }
-
-    public enum MessageBoxIcon
-    {
-        None = 0,
-        Error = 16,
-        Question = 32,
-        Warning = 48,
-        Information = 64
-    }
-
-    public enum DialogResult
-    {
-        None = 0,
-        OK = 1,
-        Cancel = 2,
-        Yes = 6,
-        No = 7
     }
 }

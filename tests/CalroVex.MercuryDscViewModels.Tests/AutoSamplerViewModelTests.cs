@@ -10,7 +10,7 @@ using CalroVex.MercuryCommonNotificationService;
 using CalroVex.MercuryDscViewModels.ViewModels;
 using CalroVex.ThermalResources.Properties;
 using Xunit;
-using DialogResult = CalroVex.SystemWindowsForms.DialogResult;
+using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace CalroVex.MercuryDscViewModels.Tests
 {

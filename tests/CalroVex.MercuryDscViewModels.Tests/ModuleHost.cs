@@ -17,8 +17,8 @@ using CalroVex.PrismUtility;
 using Prism.Regions;
 using Unity;
 using Xunit;
-using DialogResult = CalroVex.SystemWindowsForms.DialogResult;
-using MessageBoxIcon = CalroVex.SystemWindowsForms.MessageBoxIcon;
+using DialogResult = System.Windows.Forms.DialogResult;
+using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

@@ -12,7 +12,7 @@ using CalroVex.InstrumentSupport;
 using CalroVex.MercuryDscViewModels.ViewModels;
 using Prism.Services.Dialogs;
 using Xunit;
-using DialogResult = CalroVex.SystemWindowsForms.DialogResult;
+using DialogResult = System.Windows.Forms.DialogResult;
 using WinForms = System.Windows.Forms;
 
 namespace CalroVex.MercuryDscViewModels.Tests
@@ -168,7 +168,7 @@ namespace CalroVex.MercuryDscViewModels.Tests
             _page.Apply.Execute("ClearPressure");
 
             Assert.Equal(new[] { message }, _host.Asked);
-            Assert.Equal(fepOnline ? SystemWindowsForms.MessageBoxIcon.Information : SystemWindowsForms.MessageBoxIcon.Error, Assert.Single(_host.Icons));
+            Assert.Equal(fepOnline ? WinForms.MessageBoxIcon.Information : WinForms.MessageBoxIcon.Error, Assert.Single(_host.Icons));
             var onFep = (DSCCmdGetFEPressureCalResponse)Fep.GetCalibration(CalibrationTypes.DSCPressureCell);
             Assert.Equal(fepOnline, onFep.TimeApplied == DateTime.MinValue);
             Assert.Equal(!fepOnline, _host.Instrument.Log.Entries.Contains("Failed to send Pressure Cell cal"));

@@ -18,7 +18,7 @@ using CalroVex.PrismUtility;
 using CalroVex.TAResourcesXAML.SupportClasses;
 using CalroVex.TAResourcesXAML.SupportClasses.Validators;
 using CalroVex.ThermalResources;
-using CalroVex.SystemWindowsForms;
+using System.Windows.Forms;
 
 #endregion // Namespace Inclusions.
 

@@ -10,7 +10,7 @@ using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP;
 using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonApplicationService;
 using CalroVex.PrismUtility;
-using CalroVex.SystemWindowsForms;
+using System.Windows.Forms;
 
 namespace CalroVex.MercuryDscViewModels.ViewModels
 {

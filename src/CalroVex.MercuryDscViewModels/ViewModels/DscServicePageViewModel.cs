@@ -24,8 +24,6 @@ using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP;
 using CalroVex.InstrumentMercury;
 using CalroVex.InstrumentMercuryTypesDsc.Statuses;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
-using MessageBoxButtons = CalroVex.SystemWindowsForms.MessageBoxButtons;
-using MessageBoxIcon = CalroVex.SystemWindowsForms.MessageBoxIcon;
 
 namespace CalroVex.MercuryDscViewModels.ViewModels
 {

@@ -297,7 +297,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             }
 
             // Installing test sensitivity monitor from cortex.
-            ((INotifyPropertyChanged)Model.Cortex).PropertyChanged += OnCortexPropertyChanged;
+            Model.Cortex.PropertyChanged += OnCortexPropertyChanged;
             ((IMercuryNode)Model.Cortex).ModeChanged += OnCortexModeChanged;
         }
 
@@ -390,9 +390,9 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     {
                         return;
                     }
-                    if ((Model.AutoSampler as DSCASNode).LidStatus == MercuryMoveLidState.Open && Model.Cortex.CurrentControlTemperature < 15F)
+                    if (autoSampler.LidStatus == MercuryMoveLidState.Open && Model.Cortex.CurrentControlTemperature < 15F)
                     {
-                        _notificationService.LogWarningMessage((ushort)2529,
+                        _notificationService.LogWarningMessage((ushort)CriticalFaultID.LidOpenPressedBelowAmbient,
                             string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.LidOpenPressedBelowAmbient));
                     }
                 }
@@ -404,7 +404,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     {
                         return;
                     }
-                    _notificationService.LogWarningMessage((ushort)2533,
+                    _notificationService.LogWarningMessage((ushort)CriticalFaultID.LidOpenPressedAbove400C,
                         string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.LidOpenPressedAbove400C));
                 }
                 else if (Model.Cortex.ProcedureRunStatus == MercuryProcedureRunStatus.Running)
@@ -418,17 +418,15 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                 }
             }
 
-            var node = Model.AutoSampler as DSCASNode;
-            if (node != null)
+            if (autoSampler != null)
             {
                 // Cycle open/close. This is necessary to allow dsc method to handle the process of closing and returning to active reservoir.
-                node.LidStatus = (node.LidStatus == MercuryMoveLidState.Closed) ? MercuryMoveLidState.Open : MercuryMoveLidState.Closed;
+                autoSampler.LidStatus = (autoSampler.LidStatus == MercuryMoveLidState.Closed) ? MercuryMoveLidState.Open : MercuryMoveLidState.Closed;
             }
 
-            var openOrClose = (Model.AutoSampler as DSCASNode);
             _notificationService.LogInfoMessage((ushort)2512,
                 string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.LidPress,
-                (openOrClose != null && openOrClose.LidStatus == MercuryMoveLidState.Closed) ? Properties.Resources.Open : Properties.Resources.Closed));
+                (autoSampler != null && autoSampler.LidStatus == MercuryMoveLidState.Closed) ? Properties.Resources.Open : Properties.Resources.Closed));
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Threading;
-using CalroVex.InstrumentMercuryTypes.Statuses;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP;
 using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonApplicationService;
@@ -93,7 +92,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         {
             InstrumentService = instrument;
             _appService = appService;
-            ((INotifyPropertyChanged)InstrumentService.FEP).PropertyChanged += (sender, args) =>
+            InstrumentService.FEP.PropertyChanged += (sender, args) =>
                                                      {
                                                          if (args.PropertyName == "PressureCell")
                                                          {
@@ -194,7 +193,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         {
             Task.Factory.StartNew(() =>
                                    {
-                                       RealTimeSignals = ((MercuryRealTimeSignalsStatus)(object)InstrumentService.Cortex.RealTimeSignalsStatus).SignalList;
+                                       RealTimeSignals = InstrumentService.Cortex.RealTimeSignalsStatus.SignalList;
                                    }
             );
         }

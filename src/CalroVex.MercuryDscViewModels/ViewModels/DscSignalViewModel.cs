@@ -15,9 +15,9 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
     {
         public DscSignalViewModel()
         {
-            ((INotifyPropertyChanged)((DSCInstrument)Model).PCA).PropertyChanged +=
+            ((DSCInstrument)Model).PCA.PropertyChanged +=
                 PcaOnPropertyChanged;
-            ((INotifyPropertyChanged)((DSCInstrument)Model).FEP).PropertyChanged +=
+            ((DSCInstrument)Model).FEP.PropertyChanged +=
                 FepOnPropertyChanged;
         }
 
@@ -55,7 +55,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                             {
                                 _instSignalList.Add(signal);
                             }
-                            else if(((IMercuryDSCVariableAssociations)signalData.MetaData).HeatFlowType
+                            else if(variableAssociations.HeatFlowType
                                 .Contains(MercuryHeatFlowType.Total))
                             {
                                 _instSignalList.Add(signal);
@@ -84,9 +84,9 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         public override void Dispose()
         {
             base.Dispose();
-            ((INotifyPropertyChanged)((DSCInstrument)Model).PCA).PropertyChanged -=
+            ((DSCInstrument)Model).PCA.PropertyChanged -=
                 PcaOnPropertyChanged;
-            ((INotifyPropertyChanged)((DSCInstrument)Model).FEP).PropertyChanged -=
+            ((DSCInstrument)Model).FEP.PropertyChanged -=
                 FepOnPropertyChanged;
         }
     }

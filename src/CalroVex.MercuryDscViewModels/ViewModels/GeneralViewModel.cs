@@ -67,7 +67,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             StandbyTemperature = new ValidatableVariableProperty((int)_applicationService.UserLevel <= 2 ? 0 : 10, 100, 50, _temperatureVariable.VariableDisplay.Id);
             GDMFlowControlInput = new ValidatableVariableProperty(0, 300, 50, _mercuryVariable.VariableDisplay.Id);
 
-            var flowPerSecVariable = VariablesManager.Instance.FindVariable(VariableConstants.TempRateCperMin);
+            VariablesManager.Instance.FindVariable(VariableConstants.TempRateCperMin);
 
             CoolerToggleCommand = new StrongDelegateCommand<object>(OnCoolerToggle, CanCoolerToggle);
             StandbyTemperatureSetCommand = new StrongDelegateCommand<object>(OnStandbyTemperatureSet,
@@ -356,7 +356,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     if (_dscAutosampler.LidStatus == MercuryMoveLidState.LidClosed && Model.Cortex.CurrentControlTemperature < 15.0 )
                     {
                         _notificationService.LogWarningMessage((ushort)CriticalFaultID.LidOpenPressedBelowAmbient,
-                            string.Format(Resources.LidOpenPressedBelowAmbient, Array.Empty<object>()));
+                            string.Format(Resources.LidOpenPressedBelowAmbient));
                     }
                 }
                 else if (Model.Cortex.CurrentControlTemperature >= 400.0)
@@ -366,7 +366,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                             WinForms.MessageBoxIcon.Question) == WinForms.DialogResult.No)
                         return;
                     _notificationService.LogWarningMessage((ushort)CriticalFaultID.LidOpenPressedAbove400C,
-                        string.Format(Resources.LidOpenPressedAbove400C, Array.Empty<object>()));
+                        string.Format(Resources.LidOpenPressedAbove400C));
                 }
                 else if (Model.Cortex.ProcedureRunStatus == MercuryProcedureRunStatus.RunningUser &&
                          _applicationService.PostTAMessageBox(Resources.String_Open_Lid,

@@ -45,7 +45,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
             SelectFilePath = new StrongDelegateCommand<object>(OnSelectFilePathCommand);
             ViewLoaded = new StrongDelegateCommand<object>(OnViewLoaded);
 
-            ((System.ComponentModel.INotifyPropertyChanged) InstrumentService.Cortex).PropertyChanged +=
+            InstrumentService.Cortex.PropertyChanged +=
                 InstrumentServiceOnPropertyChanged;
 
             if (_instrument.IsConnected)

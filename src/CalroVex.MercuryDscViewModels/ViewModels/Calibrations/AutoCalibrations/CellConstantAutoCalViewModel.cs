@@ -62,7 +62,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 				}
 			};
 
-			((INotifyPropertyChanged) instrumentService.Cortex).PropertyChanged += Cortex_PropertyChanged;
+			instrumentService.Cortex.PropertyChanged += Cortex_PropertyChanged;
 		}
 
 		private bool _calibrationRadioChecked;

@@ -130,7 +130,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
             {
                 if (_commonTest != null)
                 {
-                    ((INotifyPropertyChanged)_commonTest).PropertyChanged -= CommonTestOnPropertyChanged;
+                    _commonTest.PropertyChanged -= CommonTestOnPropertyChanged;
 
                     _commonTest.Dispose();
                 }
@@ -140,7 +140,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
                 if (_commonTest != null)
                 {
                     CommonTest.Standard = CommonTest.StandardList[0];
-                    ((INotifyPropertyChanged)_commonTest).PropertyChanged += CommonTestOnPropertyChanged;
+                    _commonTest.PropertyChanged += CommonTestOnPropertyChanged;
 
                 }
                 RaisePropertyChanged("CommonTest");

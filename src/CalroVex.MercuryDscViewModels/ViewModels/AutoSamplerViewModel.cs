@@ -256,9 +256,9 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             LidCommand = new StrongDelegateCommand<object>(OnLid, CanLid);
             ResetCommand = new StrongDelegateCommand<object>(OnReset, CanReset);
 
-            SCommand = new StrongDelegateCommand<object>(OnS, CanS);
+            SCommand = new StrongDelegateCommand<object>(OnUnloadSample, CanUnloadSample);
 
-            RCommand = new StrongDelegateCommand<object>(OnR, CanR);
+            RCommand = new StrongDelegateCommand<object>(OnUnloadReference, CanUnloadReference);
 
             LoadSamplePanNumberCommand = new StrongDelegateCommand<object>(OnLoadSamplePanNumber, CanLoadSamplePanNumber);
 
@@ -289,10 +289,10 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                 // Initial population using existing referencereturn location
                 LoadReferencePanNumber.Value = _dscAutoSampler.ReferenceReturnLocation.ToString();
 
-                if (_dscAutoSampler is DSCMultiSampleASNode ii)
+                if (_dscAutoSampler is DSCMultiSampleASNode multiSampleAutoSampler)
                 {
-                    LoadSamplePanNumberB.Value = ii.SampleBReturnLocation.ToString();
-                    LoadSamplePanNumberC.Value = ii.SampleCReturnLocation.ToString();
+                    LoadSamplePanNumberB.Value = multiSampleAutoSampler.SampleBReturnLocation.ToString();
+                    LoadSamplePanNumberC.Value = multiSampleAutoSampler.SampleCReturnLocation.ToString();
                 }
             }
 
@@ -465,16 +465,16 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         /// User hit the unload sample button.
         /// </summary>
         /// <param name="arg"></param>
-        private void OnS(object arg)
+        private void OnUnloadSample(object arg)
         {
             _unloadingSample = true;
             AssertCanExecuteChanges();
 
-            if (_dscAutoSampler is DSCMultiSampleASNode ii)
+            if (_dscAutoSampler is DSCMultiSampleASNode multiSampleAutoSampler)
             {
                 _notificationService.LogDebugButtonPressMessage(
-                    string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.UnloadSamplePan, _dscAutoSampler.SampleReturnLocation + ", " + ii.SampleBReturnLocation + ", " + ii.SampleCReturnLocation));
-                ii.UnloadAllSamples(b =>
+                    string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.UnloadSamplePan, _dscAutoSampler.SampleReturnLocation + ", " + multiSampleAutoSampler.SampleBReturnLocation + ", " + multiSampleAutoSampler.SampleCReturnLocation));
+                multiSampleAutoSampler.UnloadAllSamples(b =>
                 {
                     _unloadingSample = false;
                     AssertCanExecuteChanges();
@@ -498,7 +498,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         /// </summary>
         /// <param name="arg"></param>
         /// <returns></returns>
-        private bool CanS(object arg)
+        private bool CanUnloadSample(object arg)
         {
             if (_unloadingSample)
             {
@@ -506,9 +506,9 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             }
 
             // Is there a pan that was loaded into the instrument?
-            if (_dscAutoSampler is DSCMultiSampleASNode ii)
+            if (_dscAutoSampler is DSCMultiSampleASNode multiSampleAutoSampler)
             {
-                if ((ii.SampleReturnLocation == 0) && (ii.SampleBReturnLocation == 0) && (ii.SampleCReturnLocation == 0))
+                if ((multiSampleAutoSampler.SampleReturnLocation == 0) && (multiSampleAutoSampler.SampleBReturnLocation == 0) && (multiSampleAutoSampler.SampleCReturnLocation == 0))
                 {
                     return false;
                 }
@@ -528,7 +528,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         /// User hit the unload reference button.
         /// </summary>
         /// <param name="arg"></param>
-        private void OnR(object arg)
+        private void OnUnloadReference(object arg)
         {
             _unloadingReference = true;
             AssertCanExecuteChanges();
@@ -548,7 +548,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         /// </summary>
         /// <param name="arg"></param>
         /// <returns></returns>
-        private bool CanR(object arg)
+        private bool CanUnloadReference(object arg)
         {
             if (_unloadingReference)
             {
@@ -593,9 +593,9 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             AssertCanExecuteChanges();
 
             _notificationService.LogDebugButtonPressMessage("Load Sample Pan " + (LoadSamplePanNumber) + " Pressed from control panel");
-            if (_dscAutoSampler is DSCMultiSampleASNode ii)
+            if (_dscAutoSampler is DSCMultiSampleASNode multiSampleAutoSampler)
             {
-                ii.LoadSamples((int)LoadSamplePanNumber.DoubleValue, (int)LoadSamplePanNumberB.DoubleValue, (int)LoadSamplePanNumberC.DoubleValue,
+                multiSampleAutoSampler.LoadSamples((int)LoadSamplePanNumber.DoubleValue, (int)LoadSamplePanNumberB.DoubleValue, (int)LoadSamplePanNumberC.DoubleValue,
                     (int)LoadReferencePanNumber.DoubleValue, b => { _loadingSample = false; AssertCanExecuteChanges(); });
                 return;
             }

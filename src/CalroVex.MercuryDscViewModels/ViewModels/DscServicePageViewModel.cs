@@ -200,14 +200,14 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     break;
 
                 case "RefreshEinsteinConstants":
-                    var usedOnRefresh = Model.SendCommand(new MercuryGenericGet(16777224u, "DSCCmdGetEinsteinConstantsCommand"), null);
-                    if (usedOnRefresh.Result != InstrumentCommandResult.kSuccess)
+                    var einsteinConstantsResponse = Model.SendCommand(new MercuryGenericGet(16777224u, "DSCCmdGetEinsteinConstantsCommand"), null);
+                    if (einsteinConstantsResponse.Result != InstrumentCommandResult.kSuccess)
                     {
-                        _notificationService.LogDebugMessage("Failed to get EinsteinConstantsToSend from instrument: " + usedOnRefresh.Result);
+                        _notificationService.LogDebugMessage("Failed to get EinsteinConstantsToSend from instrument: " + einsteinConstantsResponse.Result);
                     }
                     else
                     {
-                        _einsteinConstantsOnInstrument = usedOnRefresh.Response as DSCCmdGetEinsteinConstantsResponse;
+                        _einsteinConstantsOnInstrument = einsteinConstantsResponse.Response as DSCCmdGetEinsteinConstantsResponse;
                         RaisePropertyChanged("EinsteinConstantsOnInstrument");
                     }
                     break;
@@ -215,7 +215,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     _notificationService.LogDebugButtonPressMessage("Apply Einstein Constant button pressed from service page");
                     if (_einsteinConstantsToSendResponse == null)
                         break;
-                    var used = new DSCCmdSetEinsteinConstantsCommand
+                    var setEinsteinConstantsCommand = new DSCCmdSetEinsteinConstantsCommand
                     {
                         N2Temp1 = _einsteinConstantsToSendResponse.N2Temp1,
                         N2EC1 = _einsteinConstantsToSendResponse.N2EC1,
@@ -227,7 +227,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                         HeEC2 = _einsteinConstantsToSendResponse.HeEC2
                     };
 
-                    var response = Model.SendCommand(used, null);
+                    var response = Model.SendCommand(setEinsteinConstantsCommand, null);
                     if (response.Result != InstrumentCommandResult.kSuccess)
                     {
                         _applicationService.PostTAMessageBox("Failure", "Failed to set EinsteinConstant: " + response.Result, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -242,7 +242,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     _notificationService.LogDebugButtonPressMessage("Apply Pan Factor button pressed from service page");
                     if (PanFactorsToSend == null)
                         break;
-                    var usedPan = new DSCCmdSetPanFactorsCommand
+                    var setPanFactorsCommand = new DSCCmdSetPanFactorsCommand
                     {
                         SamplePanFactor = PanFactorsToSend.SamplePanFactor,
                         AdjustedSamplePanFactor = PanFactorsToSend.AdjustedSamplePanFactor,
@@ -250,7 +250,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                         AdjustReferencePanFactor = PanFactorsToSend.AdjustReferencePanFactor
                     };
 
-                    var responsePan = Model.SendCommand(usedPan, null);
+                    var responsePan = Model.SendCommand(setPanFactorsCommand, null);
                     if (responsePan.Result != InstrumentCommandResult.kSuccess)
                     {
                         _applicationService.PostTAMessageBox("Failure", "Failed to set Pan Factors: " + responsePan.Result, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -261,14 +261,14 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     }
                     break;
                 case "RefreshPanFactors":
-                    var usedPanOnRefresh = Model.SendCommand(new MercuryGenericGet(16777223u, "DSCCmdGetPanFactorsCommand"), null);
-                    if (usedPanOnRefresh.Result != InstrumentCommandResult.kSuccess)
+                    var panFactorsResponse = Model.SendCommand(new MercuryGenericGet(16777223u, "DSCCmdGetPanFactorsCommand"), null);
+                    if (panFactorsResponse.Result != InstrumentCommandResult.kSuccess)
                     {
-                        _notificationService.LogDebugMessage("Failed to get PanFactorsToSend from instrument: " + usedPanOnRefresh.Result);
+                        _notificationService.LogDebugMessage("Failed to get PanFactorsToSend from instrument: " + panFactorsResponse.Result);
                     }
                     else
                     {
-                        PanFactorsOnInstrument = usedPanOnRefresh.Response as DSCCmdGetPanFactorsResponse;
+                        PanFactorsOnInstrument = panFactorsResponse.Response as DSCCmdGetPanFactorsResponse;
                     }
                     break;
 
@@ -282,15 +282,15 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                     break;
                 case "CellSerialNumber":
                     _notificationService.LogDebugButtonPressMessage("Apply Cell serial number button pressed from service page");
-                    var modelFEP = Model.FEP as DSCFEPNode;
-                    if (modelFEP != null)
-                        modelFEP.CellSerialNumber = CellSerialNumber;
+                    var cellSerialFep = Model.FEP as DSCFEPNode;
+                    if (cellSerialFep != null)
+                        cellSerialFep.CellSerialNumber = CellSerialNumber;
                     break;
                 case "ApplyCellType":
                     _notificationService.LogDebugButtonPressMessage("Apply Cell type button pressed from service page");
-                    var modelFEpNode = Model.FEP as DSCFEPNode;
-                    if (modelFEpNode != null)
-                        modelFEpNode.CellType = SelectedCellType;
+                    var cellTypeFep = Model.FEP as DSCFEPNode;
+                    if (cellTypeFep != null)
+                        cellTypeFep.CellType = SelectedCellType;
                     break;
 
                 case "SaveAutoSamplerCSV":
@@ -363,16 +363,16 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
 
                 case "ApplyThermocoupleType":
                     _notificationService.LogDebugButtonPressMessage("Apply Thermocouple Type button pressed from service page");
-                    var DscmodelFep = Model.FEP as DSCFEPNode;
-                    if (DscmodelFep !=null)
-                        DscmodelFep.ThermocoupleSelection = SelectedThermocoupleType;
+                    var thermocoupleFep = Model.FEP as DSCFEPNode;
+                    if (thermocoupleFep !=null)
+                        thermocoupleFep.ThermocoupleSelection = SelectedThermocoupleType;
                     break;
 
                 case "ApplyHeaterThermocoupleType":
                     _notificationService.LogDebugButtonPressMessage("Apply Heater Thermocouple Type button pressed from service page");
-                    var DscmodelFep2 = Model.FEP as DSCFEPNode;
-                    if (DscmodelFep2 != null)
-                        DscmodelFep2.HeaterTcType = SelectedHeaterThermocoupleType;
+                    var heaterThermocoupleFep = Model.FEP as DSCFEPNode;
+                    if (heaterThermocoupleFep != null)
+                        heaterThermocoupleFep.HeaterTcType = SelectedHeaterThermocoupleType;
 
                     break;
 

@@ -32,7 +32,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         private readonly ISignalsService _signalsService;
         private readonly IDSCCortexNode _dscCortexNode;
         private const double ConvertPerMinToPerS = 0.0166667;
-        private readonly IMercuryVariable _mercuryVariable;
+        private readonly IMercuryVariable _flowRateVariable;
         private readonly IMercuryVariable _temperatureVariable;
         private ITestService _testService;
         private IUnitsService _unitsService;
@@ -62,10 +62,10 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             _temperatureVariable = _signalsService.Factory.Create(
                 _applicationService.VariablesHandler, VariableConstants.Temperature,
                 "", "");
-            _mercuryVariable =  _signalsService.Factory.Create(_applicationService.VariablesHandler, ThermalVariableConstants.mLPerMinOnly, "", "");
+            _flowRateVariable =  _signalsService.Factory.Create(_applicationService.VariablesHandler, ThermalVariableConstants.mLPerMinOnly, "", "");
 
             StandbyTemperature = new ValidatableVariableProperty((int)_applicationService.UserLevel <= 2 ? 0 : 10, 100, 50, _temperatureVariable.VariableDisplay.Id);
-            GDMFlowControlInput = new ValidatableVariableProperty(0, 300, 50, _mercuryVariable.VariableDisplay.Id);
+            GDMFlowControlInput = new ValidatableVariableProperty(0, 300, 50, _flowRateVariable.VariableDisplay.Id);
 
             VariablesManager.Instance.FindVariable(VariableConstants.TempRateCperMin);
 
@@ -74,7 +74,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
                 CanStandbyTemperatureSet);
             FlowrateSetCommand = new StrongDelegateCommand<object>(OnFlowrateSet, CanFlowrateSet);
             LidCommand = new StrongDelegateCommand<object>(OnLid, CanLid);
-            EventCommand = new StrongDelegateCommand<object>(OnClock, CanClock);
+            EventCommand = new StrongDelegateCommand<object>(OnEvent, CanEvent);
             AirCoolCommand = new StrongDelegateCommand<object>(OnAirCool, CanFan);
             SettingsCommand = new StrongDelegateCommand<object>(OnSettings, CanSettings);
             ShutterCommand = new StrongDelegateCommand<object>(OnShutter, CanShutter);
@@ -389,22 +389,22 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             return true;
         }
 
-        private void OnClock(object arg)
+        private void OnEvent(object arg)
         {
-            string command1 = (string)arg;
-            if (command1 == null)
+            string eventNumber = (string)arg;
+            if (eventNumber == null)
             {
                 _notificationService.LogDebugButtonPressMessage("Invalid Argument sent to Event method From control panel general view");
             }
             else
             {
                 _notificationService.LogDebugButtonPressMessage("Event " +
-                                                                command1 + " toggled to " + (command1 == "1"
+                                                                eventNumber + " toggled to " + (eventNumber == "1"
                                                                     ? Model.Cortex.Event1On ? "Off" : "On"
                                                                     : Model.Cortex.Event2On
                                                                         ? "Off"
                                                                         : "On") + " From control panel general view");
-                switch (command1)
+                switch (eventNumber)
                 {
                     case "1":
                         Model.Cortex.Event1On = !Model.Cortex.Event1On;
@@ -416,7 +416,7 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
             }
         }
 
-        private bool CanClock(object arg)
+        private bool CanEvent(object arg)
         {
             return Model.Cortex.IsOnline && !Model.Cortex.InstrumentIsBusy;
         }
@@ -470,9 +470,9 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
 
         private bool CanShutter(object arg)
         {
-            var localVariable = ((DSCInstrument) Model).PCA;
+            var pca = ((DSCInstrument) Model).PCA;
 
-            return localVariable.IsEnabled && localVariable.IsOnline;
+            return pca.IsEnabled && pca.IsOnline;
         }
 
         private void OnFillLn2p(object obj)
@@ -542,10 +542,10 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         public string GasLabel =>
             $"{Resources.Gas} {(Model.GDM.SampleGasInputState == MercurySampleGasInputState.SampleGasInput1 ? 1 : 2)} {(Model.GDM.SampleGasInputState == MercurySampleGasInputState.SampleGasInput1 ? MercurySourceTwoGasType.None : Model.GDM.Gas2Type)}:";
 
-        public string GasFlow => _signalsService.Formatter.Format(_applicationService.VariablesHandler.VariablePreferences, _mercuryVariable, Model.GDM.SampleFlowRateReading) + " " + _mercuryVariable.Units;
+        public string GasFlow => _signalsService.Formatter.Format(_applicationService.VariablesHandler.VariablePreferences, _flowRateVariable, Model.GDM.SampleFlowRateReading) + " " + _flowRateVariable.Units;
 
-        public string BasePurgeFlow =>  _signalsService.Formatter.Format(_applicationService.VariablesHandler.VariablePreferences, _mercuryVariable, Model.GDM.BasePurgeFlowReading) + " " + _mercuryVariable.Units;
-        public string FlowRateUnits => _mercuryVariable.Units;
+        public string BasePurgeFlow =>  _signalsService.Formatter.Format(_applicationService.VariablesHandler.VariablePreferences, _flowRateVariable, Model.GDM.BasePurgeFlowReading) + " " + _flowRateVariable.Units;
+        public string FlowRateUnits => _flowRateVariable.Units;
 
         public string LidState
         {
@@ -632,17 +632,17 @@ namespace CalroVex.MercuryDscViewModels.ViewModels
         {
             get
             {
-                var localVariable = ((DSCInstrument) Model).PCA;
+                var pca = ((DSCInstrument) Model).PCA;
 
-                if (!localVariable.IsOnline)
+                if (!pca.IsOnline)
                 {
                     return Resources.Offline;
                 }
-                if (!localVariable.IsEnabled)
+                if (!pca.IsEnabled)
                 {
                     return Resources.PCADisabled;
                 }
-                if (!localVariable.IsShutterOpen)
+                if (!pca.IsShutterOpen)
                 {
                     return Resources.OpenShutter;
                 }

@@ -181,50 +181,50 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations
         return;
 
       var kcellListTmp = new List<ICal>();
-      foreach (ICal TempCal in Model.AllCalibrations.Where(item => (item.InstrumentResponse.CalibrationType == CalibrationTypes.KcellCalibration)))
+      foreach (ICal calibration in Model.AllCalibrations.Where(item => (item.InstrumentResponse.CalibrationType == CalibrationTypes.KcellCalibration)))
       {
         if (((DSCInstrument)Model.Instrument).IsMultiSample)
         {
-          kcellListTmp.Add(TempCal);
+          kcellListTmp.Add(calibration);
         }
         else
         {
-          if (TempCal.Dependencies.ContainsKey(CalibrationTypes.TzeroCalibration) &&
+          if (calibration.Dependencies.ContainsKey(CalibrationTypes.TzeroCalibration) &&
             SelectedTzeroCalData != null && InstrumentService.Cortex.Calibrations.ContainsKey(CalibrationTypes.TzeroCalibration) &&
-            InstrumentService.Cortex.Calibrations[CalibrationTypes.TzeroCalibration].GUID == TempCal.Dependencies[CalibrationTypes.TzeroCalibration])
+            InstrumentService.Cortex.Calibrations[CalibrationTypes.TzeroCalibration].GUID == calibration.Dependencies[CalibrationTypes.TzeroCalibration])
           {
-            kcellListTmp.Add(TempCal);
+            kcellListTmp.Add(calibration);
           }
-          else if (TempCal.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
+          else if (calibration.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
             SelectedT1CalData != null && InstrumentService.Cortex.Calibrations.ContainsKey(CalibrationTypes.T1cellConstant) &&
-            InstrumentService.Cortex.Calibrations[CalibrationTypes.T1cellConstant].GUID == TempCal.Dependencies[CalibrationTypes.T1cellConstant])
+            InstrumentService.Cortex.Calibrations[CalibrationTypes.T1cellConstant].GUID == calibration.Dependencies[CalibrationTypes.T1cellConstant])
           {
-            kcellListTmp.Add(TempCal);
+            kcellListTmp.Add(calibration);
           }
         }
       }
       AvailableKCellData = kcellListTmp;
 
       var heatCalListTmp = new List<ICal>();
-      foreach (ICal TempCal in Model.AllCalibrations.Where(item => (item.InstrumentResponse.CalibrationType == CalibrationTypes.TcellConstant)))
+      foreach (ICal calibration in Model.AllCalibrations.Where(item => (item.InstrumentResponse.CalibrationType == CalibrationTypes.TcellConstant)))
       {
         if (((DSCInstrument)Model.Instrument).IsMultiSample)
         {
-          heatCalListTmp.Add(TempCal);
+          heatCalListTmp.Add(calibration);
         }
         else
         {
-          if (TempCal.Dependencies.ContainsKey(CalibrationTypes.TzeroCalibration) &&
+          if (calibration.Dependencies.ContainsKey(CalibrationTypes.TzeroCalibration) &&
             SelectedTzeroCalData != null && InstrumentService.Cortex.Calibrations.ContainsKey(CalibrationTypes.TzeroCalibration) &&
-            InstrumentService.Cortex.Calibrations[CalibrationTypes.TzeroCalibration].GUID == TempCal.Dependencies[CalibrationTypes.TzeroCalibration])
+            InstrumentService.Cortex.Calibrations[CalibrationTypes.TzeroCalibration].GUID == calibration.Dependencies[CalibrationTypes.TzeroCalibration])
           {
-            heatCalListTmp.Add(TempCal);
+            heatCalListTmp.Add(calibration);
           }
-          else if (TempCal.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
+          else if (calibration.Dependencies.ContainsKey(CalibrationTypes.T1cellConstant) &&
             SelectedT1CalData != null && InstrumentService.Cortex.Calibrations.ContainsKey(CalibrationTypes.T1cellConstant) &&
-            InstrumentService.Cortex.Calibrations[CalibrationTypes.T1cellConstant].GUID == TempCal.Dependencies[CalibrationTypes.T1cellConstant])
+            InstrumentService.Cortex.Calibrations[CalibrationTypes.T1cellConstant].GUID == calibration.Dependencies[CalibrationTypes.T1cellConstant])
           {
-            heatCalListTmp.Add(TempCal);
+            heatCalListTmp.Add(calibration);
           }
         }
       }

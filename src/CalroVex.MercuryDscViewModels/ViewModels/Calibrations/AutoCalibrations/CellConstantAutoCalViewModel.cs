@@ -190,14 +190,14 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 					if (_dscCalibrationService.CellConstantCalTests == null ||
 					    _dscCalibrationService.CellConstantCalTests.Count == 0)
 					{
-						var tempTest = new List<ITest>() {(ITest) CommonTest.Clone()};
-						tempTest[0].TestTypeField(MercuryProcedureType.Calibration_Dsc);
-						tempTest[0].ProcedureName =
+						var newCalTests = new List<ITest>() {(ITest) CommonTest.Clone()};
+						newCalTests[0].TestTypeField(MercuryProcedureType.Calibration_Dsc);
+						newCalTests[0].ProcedureName =
 							TestService.TriosPluginDelegate.GetTestTypeName(MercuryProcedureType
 								.Calibration_Dsc);
-						tempTest[0].Standard = CommonTest.StandardList[0];
-						tempTest[0].Procedure.Signals = _calibrationSignals.ToArray();
-						_dscCalibrationService.CellConstantCalTests = tempTest;
+						newCalTests[0].Standard = CommonTest.StandardList[0];
+						newCalTests[0].Procedure.Signals = _calibrationSignals.ToArray();
+						_dscCalibrationService.CellConstantCalTests = newCalTests;
 					}
 
 					_dscCalibrationService.CellConstantVerifyTests = null;

@@ -417,21 +417,21 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 
             if (_dscCalibrationService.TempCalTests != null)
             {
-                foreach (var origRampSegment in _dscCalibrationService.TempCalTests.Where(
+                foreach (var test in _dscCalibrationService.TempCalTests.Where(
                     test => test.CheckBox2).Where(
                         test => test.Procedure.Segments.OfType<IsoThermalSegment>().Any()))
                 {
-                    origRampSegment.Procedure.Segments.OfType<IsoThermalSegment>().First().Value =
+                    test.Procedure.Segments.OfType<IsoThermalSegment>().First().Value =
                         GlobalIsoSegment.Value;
                 }
             }
 
             if (_dscCalibrationService.TempVerifyTests != null)
             {
-                foreach (var origRampSegment in _dscCalibrationService.TempVerifyTests.Where(
+                foreach (var test in _dscCalibrationService.TempVerifyTests.Where(
                     test => test.CheckBox2).Where(test => test.Procedure.Segments.OfType<IsoThermalSegment>().Any()))
                 {
-                    origRampSegment.Procedure.Segments.OfType<IsoThermalSegment>().First().Value =
+                    test.Procedure.Segments.OfType<IsoThermalSegment>().First().Value =
                         GlobalIsoSegment.Value;
                 }
             }
@@ -449,19 +449,19 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
 
             if (_dscCalibrationService.TempCalTests != null)
             {
-                foreach (var origRampSegment in _dscCalibrationService.TempCalTests)
+                foreach (var test in _dscCalibrationService.TempCalTests)
                 {
-                    origRampSegment.Procedure.Segments.OfType<RampSegment>().First().Value = GlobalRampSegment.Value;
-                    origRampSegment.RecalculateTemplateParams.Execute(null);
+                    test.Procedure.Segments.OfType<RampSegment>().First().Value = GlobalRampSegment.Value;
+                    test.RecalculateTemplateParams.Execute(null);
                 }
             }
 
             if (_dscCalibrationService.TempVerifyTests != null)
             {
-                foreach (var origRampSegment in _dscCalibrationService.TempVerifyTests)
+                foreach (var test in _dscCalibrationService.TempVerifyTests)
                 {
-                    origRampSegment.Procedure.Segments.OfType<RampSegment>().First().Value = GlobalRampSegment.Value;
-                    origRampSegment.RecalculateTemplateParams.Execute(null);
+                    test.Procedure.Segments.OfType<RampSegment>().First().Value = GlobalRampSegment.Value;
+                    test.RecalculateTemplateParams.Execute(null);
                 }
             }
         }
@@ -554,61 +554,61 @@ namespace CalroVex.MercuryDscViewModels.ViewModels.Calibrations.AutoCalibrations
             //Common properties
             if (_dscCalibrationService.TempCalTests != null)
             {
-                foreach (IDscTest temp in _dscCalibrationService.TempCalTests)
+                foreach (IDscTest test in _dscCalibrationService.TempCalTests)
                 {
-                    temp.SampleName = CommonTest.SampleName;
-                    temp.Operator = CommonTest.Operator;
-                    temp.Project = CommonTest.Project;
-                    temp.Comments = CommonTest.Comments;
+                    test.SampleName = CommonTest.SampleName;
+                    test.Operator = CommonTest.Operator;
+                    test.Project = CommonTest.Project;
+                    test.Comments = CommonTest.Comments;
 
-                    temp.SelectedPanType = CommonTest.SelectedPanType;
-                    temp.ReferencePanNumber = CommonTest.ReferencePanNumber;
+                    test.SelectedPanType = CommonTest.SelectedPanType;
+                    test.ReferencePanNumber = CommonTest.ReferencePanNumber;
                     if (!InstrumentService.AutoSampler.IsEnabled && CommonTest.ReferencePan != null)
                     {
-                        temp.ReferencePan.PanNumber = CommonTest.ReferencePan.PanNumber;
-                        temp.ReferencePan.SampleMass = CommonTest.ReferencePan.SampleMass;
-                        temp.ReferencePan.PanMass = CommonTest.ReferencePan.PanMass;
+                        test.ReferencePan.PanNumber = CommonTest.ReferencePan.PanNumber;
+                        test.ReferencePan.SampleMass = CommonTest.ReferencePan.SampleMass;
+                        test.ReferencePan.PanMass = CommonTest.ReferencePan.PanMass;
                     }
 
-                    temp.VerificationCriteriaEnthalpy = CommonTest.VerificationCriteriaEnthalpy;
-                    temp.VerificationCriteriaTemperature = CommonTest.VerificationCriteriaTemperature;
+                    test.VerificationCriteriaEnthalpy = CommonTest.VerificationCriteriaEnthalpy;
+                    test.VerificationCriteriaTemperature = CommonTest.VerificationCriteriaTemperature;
 
                     if (propertyChangedEventArgs.PropertyName == "Procedure")
                     {
-                        temp.Procedure.Segments.OfType<RampSegment>().First().Value =
+                        test.Procedure.Segments.OfType<RampSegment>().First().Value =
                             CommonTest.Procedure.Segments.OfType<RampSegment>().First().Value;
                     }
 
-                    ((IDscProcedure)temp.Procedure).UseSampleA = ((IDscProcedure)CommonTest.Procedure).UseSampleA;
-                    ((IDscProcedure)temp.Procedure).UseSampleB = ((IDscProcedure)CommonTest.Procedure).UseSampleB;
-                    ((IDscProcedure)temp.Procedure).UseSampleC = ((IDscProcedure)CommonTest.Procedure).UseSampleC;
+                    ((IDscProcedure)test.Procedure).UseSampleA = ((IDscProcedure)CommonTest.Procedure).UseSampleA;
+                    ((IDscProcedure)test.Procedure).UseSampleB = ((IDscProcedure)CommonTest.Procedure).UseSampleB;
+                    ((IDscProcedure)test.Procedure).UseSampleC = ((IDscProcedure)CommonTest.Procedure).UseSampleC;
                 }
             }
 
             if (_dscCalibrationService.TempVerifyTests != null)
             {
-                foreach (IDscTest temp in _dscCalibrationService.TempVerifyTests)
+                foreach (IDscTest test in _dscCalibrationService.TempVerifyTests)
                 {
-                    temp.SampleName = CommonTest.SampleName;
-                    temp.Operator = CommonTest.Operator;
-                    temp.Project = CommonTest.Project;
-                    temp.Comments = CommonTest.Comments;
+                    test.SampleName = CommonTest.SampleName;
+                    test.Operator = CommonTest.Operator;
+                    test.Project = CommonTest.Project;
+                    test.Comments = CommonTest.Comments;
 
-                    temp.SelectedPanType = CommonTest.SelectedPanType;
-                    temp.ReferencePanNumber = CommonTest.ReferencePanNumber;
+                    test.SelectedPanType = CommonTest.SelectedPanType;
+                    test.ReferencePanNumber = CommonTest.ReferencePanNumber;
 
-                    temp.VerificationCriteriaEnthalpy = CommonTest.VerificationCriteriaEnthalpy;
-                    temp.VerificationCriteriaTemperature = CommonTest.VerificationCriteriaTemperature;
+                    test.VerificationCriteriaEnthalpy = CommonTest.VerificationCriteriaEnthalpy;
+                    test.VerificationCriteriaTemperature = CommonTest.VerificationCriteriaTemperature;
 
                     if (propertyChangedEventArgs.PropertyName == "Procedure")
                     {
-                        temp.Procedure.Segments.OfType<RampSegment>().First().Value =
+                        test.Procedure.Segments.OfType<RampSegment>().First().Value =
                             CommonTest.Procedure.Segments.OfType<RampSegment>().First().Value;
                     }
 
-                    ((IDscProcedure)temp.Procedure).UseSampleA = ((IDscProcedure)CommonTest.Procedure).UseSampleA;
-                    ((IDscProcedure)temp.Procedure).UseSampleB = ((IDscProcedure)CommonTest.Procedure).UseSampleB;
-                    ((IDscProcedure)temp.Procedure).UseSampleC = ((IDscProcedure)CommonTest.Procedure).UseSampleC;
+                    ((IDscProcedure)test.Procedure).UseSampleA = ((IDscProcedure)CommonTest.Procedure).UseSampleA;
+                    ((IDscProcedure)test.Procedure).UseSampleB = ((IDscProcedure)CommonTest.Procedure).UseSampleB;
+                    ((IDscProcedure)test.Procedure).UseSampleC = ((IDscProcedure)CommonTest.Procedure).UseSampleC;
                 }
             }
         }
